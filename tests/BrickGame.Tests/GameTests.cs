@@ -68,7 +68,6 @@ public class GameTests {
         Play.Scene("Tanks", 1, 1);
         Press("Left", 0.2f);
         Assert.Equal(new[] { 0, 1, 1 }, new[] { Brick.field[9, 3], Brick.field[10, 3], Brick.field[9, 5] });
-        Frames(3, 0.2f);
         Press("Left", 0.2f);
         Assert.Equal(new[] { 1, 1, 0 }, new[] { Brick.field[9, 3], Brick.field[10, 2], Brick.field[9, 5] });
         Press("Left", 0.2f);
