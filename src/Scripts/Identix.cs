@@ -61,15 +61,15 @@ public class Identix : MonoBehaviour {
         time += Time.deltaTime;
         delta = updateDelta - (Brick.speed - 1) * speedUpDelta;
 
-        if (Brick.IsButtonDown("Left")) {
+        if (Brick.IsButtonDown("Left") && !isMovingUp) {
             transform.GetChild(0).audio.Play();
             ChangePlayerFigure(0);
         }
-        if (Brick.IsButtonDown("Up")) {
+        if (Brick.IsButtonDown("Up") && !isMovingUp) {
             transform.GetChild(0).audio.Play();
             ChangePlayerFigure(1);
         }
-        if (Brick.IsButtonDown("Right")) {
+        if (Brick.IsButtonDown("Right") && !isMovingUp) {
             transform.GetChild(0).audio.Play();
             ChangePlayerFigure(2);
         }

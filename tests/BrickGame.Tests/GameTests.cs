@@ -92,9 +92,15 @@ public class GameTests {
 
     [Fact]
     public void IdentixButtonsChangeFiguresMatchesScoreAndAMismatchCostsALife() {
+        Random.InitState(1);
         Play.Scene("Identix", 1, 1);
         Engine.Frame(0.01f);
         string[] buttons = { "Left", "Up", "Right" };
+        Assert.Equal(new[] { 2, 1, 0 }, Figures(18));
+        // Fired figures fly up to the falling ones and back; no button changes them on the way.
+        Press("Fire", 0.01f);
+        Press("Left", 0.01f);
+        Frames(20, 0.01f);
         Assert.Equal(new[] { 2, 1, 0 }, Figures(18));
         for (int f = 0; f < 3; ++f) {
             Press(buttons[f], 0.01f);
