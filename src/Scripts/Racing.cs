@@ -12,7 +12,7 @@ public class Racing : MonoBehaviour {
 
     private float speedUpAfter2;
 
-    private int sqr;
+    private int step;
 
     private int playerI = 19 - 3;
     private int carI;
@@ -54,14 +54,14 @@ public class Racing : MonoBehaviour {
         isGameOver = false;
         gameOverTime = 0;
 
-        sqr = 0;
+        step = 0;
         playerI = 16;
         playerJ = 0;
         Brick.DrawOnField(playerI, playerJ * 3 + 2, car, 1);
         Brick.Render();
         Brick.DrawOnField(playerI, playerJ * 3 + 2, car, 0);
 
-        carI = sqr + Random.Range(1, 4) * 4 + 2;
+        carI = step + Random.Range(1, 4) * 4 + 2;
         carJ = Random.Range(0, 2) * 3 + 2;
     }
 
@@ -139,7 +139,7 @@ public class Racing : MonoBehaviour {
 
         if (time >= delta) {
             if (isGameOver) {
-                if (sqr % 2 == 0) {
+                if (step % 2 == 0) {
                     Brick.DrawOnField(playerI, playerJ * 3 - playerJ + 2, 
                                       expl, 1);
                     Brick.DrawOnField(playerI, playerJ * 3 - playerJ + 2, 
@@ -152,7 +152,7 @@ public class Racing : MonoBehaviour {
                                       expl, 0);
                 }
                 Brick.Render();
-                sqr++;
+                step++;
                 time = 0;
                 return;
             }
@@ -176,16 +176,16 @@ public class Racing : MonoBehaviour {
             for (int j = 0; j < 10; ++j) {
                 Brick.field[0, j] = 0;
             }
-            if (sqr >= carI && sqr - carI < 4) {
+            if (step >= carI && step - carI < 4) {
                 for (int j = 0; j < 3; ++j) {
-                    Brick.field[0, carJ + j] = car[carI - sqr + 3, j];
+                    Brick.field[0, carJ + j] = car[carI - step + 3, j];
                 }
             }
-            else if (sqr >= carI){
-                carI = sqr + Random.Range(1, 4) * 4 + 2;
+            else if (step >= carI){
+                carI = step + Random.Range(1, 4) * 4 + 2;
                 carJ = Random.Range(0, 2) * 3 + 2;
             }
-            if (sqr % 3 < 2) {
+            if (step % 3 < 2) {
                 Brick.field[0, 0] = 1;
                 Brick.field[0, 9] = 1;
             }
@@ -203,7 +203,7 @@ public class Racing : MonoBehaviour {
             Brick.DrawOnField(playerI, playerJ * 3 + 2, car, 1);
             Brick.Render();
             Brick.DrawOnField(playerI, playerJ * 3 + 2, car, 0);
-            sqr++;
+            step++;
             time = 0;
         }
     }
