@@ -248,12 +248,12 @@ public class Shooter : MonoBehaviour {
     }
     
     void GenerateLine(int i) {
-        int score = 0;
+        int bricks = 0;
         for (int j = 0; j < 10; ++j) {
             Brick.field[i, j] = (Random.Range(0, 3) > 0) ? 1 : 0;
-            score += Brick.field[i, j];
+            bricks += Brick.field[i, j];
         }
-        if (score == 10) {
+        if (bricks == 10) {
             Brick.field[i, Random.Range(0, 10)] = 0;
         }
     }
