@@ -255,12 +255,12 @@ public class Tanks : MonoBehaviour {
 						continue;
 					}
 					
-					int j = Random.Range(0, 4);
-					if (j == 0) {
+					int action = Random.Range(0, 4);
+					if (action == 0) {
 						Rotate(tanks[i], -1, i + 2);
-					} else if (j == 1) {
+					} else if (action == 1) {
 						Rotate(tanks[i], 1, i + 2);
-					} else if (j == 2) {
+					} else if (action == 2) {
 						Move(tanks[i], i + 2);
 					} else {
 						Shoot(tanks[i], i + 2);
